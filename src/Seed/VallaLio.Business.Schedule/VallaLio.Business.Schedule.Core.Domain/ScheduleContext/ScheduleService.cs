@@ -61,7 +61,7 @@ namespace VallaLio.Business.Schedule.Domain.ScheduleContext
                 var nextExecution = GetNextExecution(tt);
 
                 if (!nextExecution.HasValue)
-                    return;
+                    continue;
 
                 if (tt.ActiveEndDate.HasValue && nextExecution > tt.ActiveEndDate)
                     continue;
@@ -487,7 +487,7 @@ namespace VallaLio.Business.Schedule.Domain.ScheduleContext
 
             var now = DateTimeOffset.UtcNow.ToOffset(timetable.ActiveStartDate.Offset);
 
-            if (!timetable.Enabled || (timetable.ActiveEndDate ?? now) <= now || timetable.Job.ValidTo <= now)
+            if (!timetable.Enabled || (timetable.ActiveEndDate ?? now) < now || timetable.Job.ValidTo <= now)
                 return null;
 
             var nextExecutionDate = GetNextExecution(timetable);

@@ -1,7 +1,6 @@
 namespace VallaLio.Business.Schedule.Domain.ScheduleContext
 {
 	using VallaLio.Seed.NLayer.Domain;
-	using VallaLio.Seed.Core.Attributes;
 
 	public class JobLog : EntityAutoInc
 	{
