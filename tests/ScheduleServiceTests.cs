@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using VallaLio.Business.Schedule.Domain.ScheduleContext;
 using VallaLio.Business.Schedule.Service.ScheduleContext;
+using VallaLio.Seed.NLayer.Data;
 using VallaLio.Seed.NLayer.ExceptionHandling;
 using Xunit;
 using static VallaLio.Business.Schedule.Tests.Schedules;
@@ -49,14 +50,19 @@ namespace VallaLio.Business.Schedule.Tests
         public void GetExecutableTasks_GivesDueTasks_AndGetNextExecutableTasksTheEarliest()
         {
             var service = NewService();
-            var start = DateTimeOffset.Now.AddDays(-90);
-            var job = service.AddJob(Job(TimeTable("Monthly", start, 2), TimeTable("Monthly", start, 1), TimeTable("Daily", Yesterday)));
+            var job = service.AddJob(Job(TimeTable("OneTime", Yesterday), TimeTable("OneTime", Yesterday), TimeTable("Daily", Yesterday)));
+            var oneTime = job.Tasks.Where(t => t.TimeTable.FrecuencyType == "OneTime").OrderBy(t => t.Id).ToList();
+            var earlier = oneTime[1].MapToDto();
+            earlier.ExecuteOn = Yesterday;
+            service.UpdateTask(earlier);
 
-            var due = service.GetExecutableTasks();
+            Assert.Equal(oneTime.Select(t => t.Id), service.GetExecutableTasks().Select(t => t.Id).OrderBy(id => id));
+            Assert.Equal(oneTime[1].Id, service.GetNextExecutableTasks().Id);
 
-            Assert.Equal(2, due.Count);
-            Assert.All(due, t => Assert.Equal("Monthly", t.TimeTable.FrecuencyType));
-            Assert.Equal(1, service.GetNextExecutableTasks().TimeTable.FrequencyRecurrenceFactor);
+            service.CancelateTask(oneTime[1].Id, "dropped");
+
+            Assert.Equal(oneTime[0].Id, Assert.Single(service.GetExecutableTasks()).Id);
+            Assert.Equal(oneTime[0].Id, service.GetNextExecutableTasks().Id);
         }
 
         [Fact]
@@ -89,11 +95,9 @@ namespace VallaLio.Business.Schedule.Tests
         public void StartedTasksNotFinished_AreValidOrInvalidByTheirJobsValidTo()
         {
             var service = NewService();
-            var start = DateTimeOffset.Now.AddDays(-90);
-            var valid = service.AddJob(Job(TimeTable("Monthly", start)));
-            var expiredDto = Job(TimeTable("Monthly", start));
-            expiredDto.ValidTo = DateTimeOffset.Now.AddDays(-10);
-            var expired = service.AddJob(expiredDto);
+            var valid = service.AddJob(Job(TimeTable("OneTime", Yesterday)));
+            var expired = service.AddJob(Job(TimeTable("OneTime", Yesterday)));
+            expired.ValidTo = DateTimeOffset.Now.AddDays(-10);
             service.TaskStarted(valid.Tasks.Single().Id);
             service.TaskStarted(expired.Tasks.Single().Id);
 
@@ -104,7 +108,8 @@ namespace VallaLio.Business.Schedule.Tests
         [Fact]
         public void SetNextExecution_AfterARunOfAnOpenEndedTimetable_GivesANewTask_AndSetForceNextExecutionOneAtTheGivenDate()
         {
-            var service = NewService();
+            var context = new DataContext(typeof(Job).Assembly);
+            var service = new ScheduleService(context);
             var job = service.AddJob(Job(TimeTable("Daily", Yesterday)));
             var first = job.Tasks.Single();
             service.TaskStarted(first.Id);
@@ -116,12 +121,19 @@ namespace VallaLio.Business.Schedule.Tests
             Assert.NotEqual(first.Id, next.Id);
             Assert.True(next.ExecuteOn > DateTimeOffset.Now);
             Assert.Contains(first.TaskEvents, e => e.EventCode == "Rerun");
+            Assert.Equal(1, context.GetView<TaskEvent, int>().Count(e => e.EventCode == "Rerun"));
+
+            var monthly = service.AddJob(Job(TimeTable("Monthly", DateTimeOffset.Now.AddDays(-90)))).Tasks.Single();
+            service.TaskExecuted(monthly.Id);
+
+            Assert.True(service.SetNextExecution(monthly.MapToDto()).ExecuteOn > DateTimeOffset.Now);
 
             var forcedOn = new DateTimeOffset(2030, 1, 7, 8, 30, 0, TimeSpan.Zero);
             var forced = service.SetForceNextExecution(next.MapToDto(), forcedOn);
 
             Assert.Equal((forcedOn, next.TimeTableId), (forced.ExecuteOn, forced.TimeTableId));
             Assert.Contains(next.TaskEvents, e => e.EventCode == "Rerun");
+            Assert.Equal(3, context.GetView<TaskEvent, int>().Count(e => e.EventCode == "Rerun"));
         }
 
         [Fact]
@@ -131,10 +143,12 @@ namespace VallaLio.Business.Schedule.Tests
             var task = service.AddJob(Job(TimeTable("OneTime", Yesterday))).Tasks.Single();
             var dto = task.MapToDto();
             dto.ExecuteOn = new DateTimeOffset(2030, 1, 7, 8, 30, 0, TimeSpan.Zero);
+            dto.CanceledDate = dto.ExecuteOn;
+            dto.CanceledNote = "moved";
 
             service.UpdateTask(dto);
 
-            Assert.Equal(dto.ExecuteOn, task.ExecuteOn);
+            Assert.Equal((dto.ExecuteOn, dto.ExecuteOn, "moved"), (task.ExecuteOn, task.CanceledDate, task.CanceledNote));
             Assert.Empty(service.GetExecutableTasks());
 
             service.DeactivateTask(task.Id, "paused");

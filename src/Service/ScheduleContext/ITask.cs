@@ -15,5 +15,7 @@ namespace VallaLio.Business.Schedule.Service.ScheduleContext
         DateTimeOffset? DeactivatedDate { get; set; }
         string DeactivateNote { get; set; }
         bool? Failed { get; set; }
+        DateTimeOffset? CanceledDate { get; set; }
+        string CanceledNote { get; set; }
     }
 }

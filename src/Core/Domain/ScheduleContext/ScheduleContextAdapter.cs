@@ -176,6 +176,8 @@ namespace VallaLio.Business.Schedule.Domain.ScheduleContext
             task.DeactivatedDate = taskDto.DeactivatedDate;
             task.DeactivateNote = taskDto.DeactivateNote;
             task.Failed = taskDto.Failed;
+            task.CanceledDate = taskDto.CanceledDate;
+            task.CanceledNote = taskDto.CanceledNote;
         }
     }
 

@@ -145,6 +145,9 @@ namespace VallaLio.Business.Schedule.Domain.ScheduleContext
             nextDate = nextDate.AddMonths(timetable.FrequencyRecurrenceFactor);
             nextDate = nextDate.Add(timetable.FrecuencySubDayInterval);
 
+            for (var months = 2 * timetable.FrequencyRecurrenceFactor; nextDate < DateTimeOffset.Now; months += timetable.FrequencyRecurrenceFactor)
+                nextDate = new DateTimeOffset(baseExecutionDate.Date, baseExecutionDate.Offset).AddMonths(months).Add(timetable.FrecuencySubDayInterval);
+
             return nextDate;
         }
 
@@ -247,6 +250,7 @@ namespace VallaLio.Business.Schedule.Domain.ScheduleContext
             var now = DateTimeOffset.Now;
 
             var tasks = TaskView.Query(t => t.DeactivatedDate == null &&
+                                            t.CanceledDate == null &&
                                             t.Done == null &&
                                             t.ExecutionStarted == null &&
                                             (t.ExecuteOn == null || t.ExecuteOn < now) &&
@@ -289,6 +293,7 @@ namespace VallaLio.Business.Schedule.Domain.ScheduleContext
             var now = DateTimeOffset.Now;
 
             var tasks = TaskView.Query(t => t.DeactivatedDate == null &&
+                                            t.CanceledDate == null &&
                                             t.Done == null &&
                                             t.ExecutionStarted == null &&
                                             (t.ExecuteOn == null || t.ExecuteOn < now) &&
@@ -512,6 +517,8 @@ namespace VallaLio.Business.Schedule.Domain.ScheduleContext
 
             NewTaskEvent(taskInfo, null, "Rerun", taskData);
 
+            context.ApplyChanges(false);
+
             return nTask;
         }
 
@@ -534,6 +541,8 @@ namespace VallaLio.Business.Schedule.Domain.ScheduleContext
             var taskData = (serviceCrashed ? $"nueva tarea generada: {nTask.Id}" : null);
 
             NewTaskEvent(taskInfo, null, "Rerun", taskData);
+
+            context.ApplyChanges(false);
 
             return nTask;
         }
