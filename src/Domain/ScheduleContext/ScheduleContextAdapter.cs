@@ -12,7 +12,7 @@ namespace VallaLio.Business.Schedule.Domain.ScheduleContext
                 return null;
             }
 
-            var job = new Job
+            return new Job
             {
                 Id = 0,
                 Description = dto.Description,
@@ -22,7 +22,6 @@ namespace VallaLio.Business.Schedule.Domain.ScheduleContext
                 Steps = dto.Steps?.Select(s => s.MapToNewDomainEntity()).ToList(),
                 TimeTables = dto.TimeTables?.Select(t => t.MapToNewDomainEntity()).ToList()
             };
-            return job;
         }
 
         /// <summary>
@@ -35,7 +34,7 @@ namespace VallaLio.Business.Schedule.Domain.ScheduleContext
                 return null;
             }
 
-            var dto = new JobDto
+            return new JobDto
             {
                 Id = job.Id,
                 TimeTables = job.TimeTables.Select(t => t.MapToDto()).ToList(),
@@ -45,7 +44,6 @@ namespace VallaLio.Business.Schedule.Domain.ScheduleContext
                 ValidTo = job.ValidTo,
                 Steps = job.Steps.Select(s => s.MapToDto()).ToList()
             };
-            return dto;
         }
 
         public static Step MapToNewDomainEntity(this IStep dto)

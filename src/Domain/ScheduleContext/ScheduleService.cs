@@ -101,11 +101,11 @@ namespace VallaLio.Business.Schedule.Domain.ScheduleContext
 
         private DateTimeOffset? GetNextExecution(TimeTable timetable)
         {
-            var anyTaskExecute = TaskView.Count(t => t.TimeTable.Id == timetable.Id &&
+            var scheduledTasks = TaskView.Count(t => t.TimeTable.Id == timetable.Id &&
                                                      t.Done == null &&
                                                      t.DeactivatedDate == null &&
                                                      t.CanceledDate == null);
-            if (anyTaskExecute > 0)
+            if (scheduledTasks > 0)
                 throw new BusinessRulesException("There is already a task programmed for this TimeTable");
 
             var baseExecutionDate = new DateTimeOffset(timetable.ActiveStartDate.Date,
@@ -170,9 +170,8 @@ namespace VallaLio.Business.Schedule.Domain.ScheduleContext
         {
             var validTasks = timetable.Tasks.Count(t => t.Done.HasValue && !t.DeactivatedDate.HasValue);
             var validDaysOfWeek = EnumSerializer.Deserialize<DayOfWeek>(timetable.FrecuencyInterval).ToList();
-            var daysOfWeek = validDaysOfWeek.Count;
 
-            var daysToIgnore = validTasks % daysOfWeek == 0
+            var daysToIgnore = validTasks % validDaysOfWeek.Count == 0
                                    ? 0
                                    : (7 * timetable.FrequencyRecurrenceFactor);
 
@@ -193,9 +192,9 @@ namespace VallaLio.Business.Schedule.Domain.ScheduleContext
             nextDate = nextDate.Add(timetable.FrecuencySubDayInterval);
 
             var now = DateTimeOffset.UtcNow.Add(baseExecutionDate.Offset);
-            var now2 = new DateTimeOffset(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second, baseExecutionDate.Offset);
+            var nowToTheSecond = new DateTimeOffset(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second, baseExecutionDate.Offset);
 
-            while (nextDate < now2)
+            while (nextDate < nowToTheSecond)
                 nextDate = nextDate.AddMinutes(int.Parse(timetable.FrecuencyInterval));
 
             return nextDate;
